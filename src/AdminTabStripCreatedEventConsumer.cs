@@ -1,0 +1,95 @@
+using MelveVo.Plugin.Referral.ReviewRewards.Logger;
+using Microsoft.AspNetCore.Html;
+using Microsoft.AspNetCore.Mvc.Rendering;
+using Nop.Core.Infrastructure;
+using Nop.Core.Plugins;
+using Nop.Services.Events;
+using Nop.Services.Localization;
+using Nop.Services.Plugins;
+using Nop.Web.Areas.Admin.Models.Catalog;
+using Nop.Web.Areas.Admin.Models.Customers;
+using Nop.Web.Framework.Events;
+using System;
+using System.Text;
+
+namespace MelveVo.Plugin.Referral.ReviewRewards
+{
+    public class AdminTabStripCreatedEventConsumer : IConsumer<AdminTabStripCreated>
+    {
+        public void HandleEvent(AdminTabStripCreated eventMessage)
+        {
+            if (eventMessage == null)
+                return;
+
+            var helper = eventMessage.Helper;
+            if (helper == null)
+                return;
+
+            if (string.IsNullOrWhiteSpace(eventMessage.TabStripName))
+                return;
+
+            if (!eventMessage.TabStripName.Equals("product-edit") && !eventMessage.TabStripName.Equals("customer-edit"))
+                return;
+
+            var entityName = eventMessage.TabStripName;
+            var pluginFinder = EngineContext.Current.Resolve<IPluginFinder>();
+            var melvevoReferralReviewRewardsPlugin = pluginFinder.GetPluginDescriptorBySystemName(PluginLog.SystemName, LoadPluginsMode.InstalledOnly);
+            if (melvevoReferralReviewRewardsPlugin == null || !melvevoReferralReviewRewardsPlugin.Installed)
+                return;
+
+            var customerGroup = "";
+            int entityId = 0;
+
+            if (entityName.Equals("product-edit"))
+            {
+                var viewDataModel = eventMessage.Helper.ViewData.Model as ProductModel;
+                if (viewDataModel != null)
+                {
+                    customerGroup = "Products";
+                    entityId = viewDataModel.Id;
+                }
+            }
+
+            if (entityName.Equals("customer-edit"))
+            {
+                var viewDataModel = eventMessage.Helper.ViewData.Model as CustomerModel;
+                if (viewDataModel != null)
+                {
+                    customerGroup = "Customers";
+                    entityId = viewDataModel.Id;
+                }
+            }
+
+            if (entityId == 0)
+                return;
+
+            var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
+
+            var confBtnText = localizationService.GetResource("MelveVo.Plugin.Referral.ReviewRewards.Conf.Button.Text");
+            var modelAfterUpdate = string.Format("\"EntityId\": {1}, \"EntityGroup\" : \"{0}\"", customerGroup, entityId);
+            var formNum = "melvevo-Plugin-Referral-ReviewRewards";
+
+            var sendBtnActCode = string.Format("sendReviewRewaardBtnAction({0}, {1})", formNum, modelAfterUpdate, confBtnText);
+            var clearBtnActCode = string.Format("clearReviewRewaardBtnAction({0})", formNum);
+
+            StringBuilder btnSectionBuilder = new StringBuilder();
+
+            btnSectionBuilder.AppendLine($@"<script type=""text/javascript"">");
+
+            btnSectionBuilder.AppendLine($@"$(document).ready(function (){{");
+            btnSectionBuilder.AppendLine(@"    var buttonsArea = $(""div .card-footer"");");
+            btnSectionBuilder.AppendLine($@"    var sendBtnHtml = '<button type=""button"" id=""btn_sendMelveVoReviewReaward"" name=""btn_sendMelveVoReviewReaward"" class=""btn btn-primary"" onclick=""{sendBtnActCode}""><i class=""far fa-check-square""></i>  {confBtnText}</button>';");
+
+            btnSectionBuilder.AppendLine($@"    var clBtnHtml = '';");
+
+            btnSectionBuilder.AppendLine($@"    var footerButons = sendBtnHtml + clBtnHtml; ");
+            btnSectionBuilder.AppendLine($@"    buttonsArea.html(footerButons); ");
+            btnSectionBuilder.AppendLine(@"});");
+
+            btnSectionBuilder.AppendLine(@"</script> ");
+
+
+            eventMessage.BlocksToRender.Add(new HtmlString(btnSectionBuilder.ToString()));
+        }
+    }
+}

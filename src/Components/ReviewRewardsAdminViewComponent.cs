@@ -1,0 +1,126 @@
+using System;
+using Microsoft.AspNetCore.Mvc;
+using Nop.Core.Domain.Customers;
+using Nop.Services.Catalog;
+using Nop.Services.Configuration;
+using Nop.Services.Customers;
+using Nop.Services.Localization;
+using Nop.Services.Messages;
+using Nop.Services.Orders;
+using Nop.Web.Areas.Admin.Models.Catalog;
+using Nop.Web.Framework.Components;
+using Nop.Web.Framework.Infrastructure;
+
+using MelveVo.Plugin.Referral.ReviewRewards.Models;
+using MelveVo.Plugin.Referral.ReviewRewards.Logger;
+
+namespace MelveVo.Plugin.Referral.ReviewRewards.Components
+{
+    /// <summary>
+    /// Represents a view component to display review approval buttons in the admin area
+    /// </summary>
+    [ViewComponent(Name = "ReviewRewardsAdmin")]
+    public class ReviewRewardsAdminViewComponent : NopViewComponent
+    {
+        private readonly IProductService _productService;
+        private readonly ILocalizationService _localizationService;
+        private readonly ReviewRewardsSettings _pluginSettings;
+        private readonly FNSLogger flog;
+        /// <summary>
+        /// Gets a value indicating whether to log the message.
+        /// </summary>
+        private bool _showDebugInfo;
+
+        public ReviewRewardsAdminViewComponent(
+            IProductService productService,
+            ILocalizationService localizationService,
+            ReviewRewardsSettings pluginSettings,
+            TestDataPlugin vsn
+        )
+        {
+            _productService = productService;
+            _localizationService = localizationService;
+            _pluginSettings = pluginSettings;
+            _showDebugInfo = _pluginSettings.showDebugInfo;
+            flog = new FNSLogger(_showDebugInfo);
+        }
+        
+        private void LogMessage(string msgText)
+        {
+            if (_showDebugInfo)
+            {
+                flog.LogMessage(msgText);
+            }
+        }
+
+        private string buildViewPath(string vName)
+        {
+            return "/Plugins/FST.Widgets.ReviewRewards/Views/" + vName + ".cshtml";
+        }
+
+        /// <summary>
+        /// Prepare the view component to display
+        /// </summary>
+        /// <param name="widgetZone">Widget zone name</param>
+        /// <param name="additionalData">Additional data</param>
+        /// <returns>View component result</returns>
+        public IViewComponentResult Invoke(string widgetZone, object additionalData)
+        {
+            if (!_pluginSettings.Enabled)
+                return Content("");
+
+            if (String.IsNullOrWhiteSpace(widgetZone))
+                return Content("");
+
+            if (_showDebugInfo)
+                LogMessage(string.Format("Rvcads Invoking. widgetZone = {0}", widgetZone));
+            
+            if (widgetZone.Equals(AdminWidgetZones.ProductReviewDetailsButtons, StringComparison.InvariantCultureIgnoreCase))
+            {
+
+                int ProductReviewID = 0;
+
+                if (additionalData is ProductReviewModel)
+                {
+                    ProductReviewModel modelReview = (ProductReviewModel)additionalData;
+
+                    ProductReviewID = modelReview.Id;
+                }
+
+                if (ProductReviewID == 0)
+                {
+                    return Content("");
+                }
+
+                var productReview = _productService.GetProductReviewById(ProductReviewID);
+                if (productReview == null)
+                {
+
+                    return Content("");
+                }
+
+                var model = new ProductReviewContentModel()
+                {
+                    ProductReviewId = productReview.Id,
+                    ButtonCaption = productReview.IsApproved ? _localizationService.GetResource("Admin.Referral.ReviewRewards.RevertReview") : _localizationService.GetResource("Admin.Referral.ReviewRewards.ApproveReview"),
+                    ConfirmationMessage = productReview.IsApproved ? _localizationService.GetResource("Admin.Referral.ReviewRewards.RevertReview.Message") : _localizationService.GetResource("Admin.Referral.ReviewRewards.ApproveReview.Message"),
+                    IsApproved = productReview.IsApproved
+                };
+
+                return View(buildViewPath("DetailsButton"), model);
+
+            }
+
+            if (widgetZone.Equals(AdminWidgetZones.ProductReviewListButtons, StringComparison.InvariantCultureIgnoreCase))
+            {
+
+                return View(buildViewPath("ListButton"));
+
+            }
+
+            return Content("");
+
+        }
+
+    }
+}

@@ -1,0 +1,11 @@
+using Nop.Web.Framework.Models;
+
+namespace MelveVo.Plugin.Referral.ReviewRewards.Models
+{
+    public class TabContentModel
+    {
+        public string EntityGroup { get; set; }
+        public int EntityId { get; set; }
+        public string FormId { get; set; }
+    }
+}
