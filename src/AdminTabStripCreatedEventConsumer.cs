@@ -11,12 +11,13 @@ using Nop.Web.Areas.Admin.Models.Customers;
 using Nop.Web.Framework.Events;
 using System;
 using System.Text;
+using System.Threading.Tasks;
 
 namespace MelveVo.Plugin.Referral.ReviewRewards
 {
     public class AdminTabStripCreatedEventConsumer : IConsumer<AdminTabStripCreated>
     {
-        public void HandleEvent(AdminTabStripCreated eventMessage)
+        public async Task HandleEventAsync(AdminTabStripCreated eventMessage)
         {
             if (eventMessage == null)
                 return;
@@ -65,17 +66,24 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
 
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
 
-            var confBtnText = localizationService.GetResource("MelveVo.Plugin.Referral.ReviewRewards.Conf.Button.Text");
-            var modelAfterUpdate = string.Format("\"EntityId\": {1}, \"EntityGroup\" : \"{0}\"", customerGroup, entityId);
+            var confBtnText = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.Conf.Button.Text");
+            var modelAfterUpdate = string.Format("{{&quot;EntityId&quot;: {1}, &quot;EntityGroup&quot; : &quot;{0}&quot;}}", customerGroup, entityId);
             var formNum = "melvevo-Plugin-Referral-ReviewRewards";
 
-            var sendBtnActCode = string.Format("sendReviewRewaardBtnAction({0}, {1})", formNum, modelAfterUpdate, confBtnText);
-            var clearBtnActCode = string.Format("clearReviewRewaardBtnAction({0})", formNum);
+            var sendBtnActCode = string.Format("sendReviewRewaardBtnAction(&quot;{0}&quot;, {1})", formNum, modelAfterUpdate, confBtnText);
+            var clearBtnActCode = string.Format("clearReviewRewaardBtnAction(&quot;{0}&quot;)", formNum);
 
             StringBuilder btnSectionBuilder = new StringBuilder();
 
             btnSectionBuilder.AppendLine($@"<script type=""text/javascript"">");
 
+            btnSectionBuilder.AppendLine(@"function sendReviewRewaardBtnAction(formId, entity) {");
+            btnSectionBuilder.AppendLine(@"    clearReviewRewaardBtnAction(formId);");
+            btnSectionBuilder.AppendLine(@"    $.get('/Admin/ReviewRewardsAdmin/AdminTabStripContent', { entitygroup: entity.EntityGroup, entityid: entity.EntityId }, function (html) {");
+            btnSectionBuilder.AppendLine(@"        $('<div></div>').attr('id', formId).html(html).insertAfter($('div .card-footer').closest('form'));");
+            btnSectionBuilder.AppendLine(@"    });");
+            btnSectionBuilder.AppendLine(@"}");
+            btnSectionBuilder.AppendLine(@"function clearReviewRewaardBtnAction(formId) { $('#' + formId).remove(); }");
             btnSectionBuilder.AppendLine($@"$(document).ready(function (){{");
             btnSectionBuilder.AppendLine(@"    var buttonsArea = $(""div .card-footer"");");
             btnSectionBuilder.AppendLine($@"    var sendBtnHtml = '<button type=""button"" id=""btn_sendMelveVoReviewReaward"" name=""btn_sendMelveVoReviewReaward"" class=""btn btn-primary"" onclick=""{sendBtnActCode}""><i class=""far fa-check-square""></i>  {confBtnText}</button>';");

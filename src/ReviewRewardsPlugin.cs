@@ -62,7 +62,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
 
         public override string GetConfigurationPageUrl()
         {
-            return $"{_webHelper.GetStoreLocation()}Admin/ReviewRewards/Configure";
+            return $"{_webHelper.GetStoreLocation()}Admin/ReviewRewardsSettings/Configure";
         }
 
         public async Task<IList<string>> GetWidgetZonesAsync()
@@ -85,6 +85,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                list.Add(AdminWidgetZones.OrderShipmentDetailsBlock);
                list.Add(AdminWidgetZones.ProductDetailsBlock);
                list.Add(AdminWidgetZones.CustomerDetailsBlock);
+               list.Add(AdminWidgetZones.ProductReviewDetailsButtons);
+               list.Add(AdminWidgetZones.ProductReviewListButtons);
                if (_reviewRewardsSettings.EnablePopUpPageMessage && !string.IsNullOrWhiteSpace(solicitationMessagePopUp))
                {
                    if (_reviewRewardsSettings.EnablePopUpPageMessageOnlyOnMainPage)
@@ -108,7 +110,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
 
         public string GetWidgetViewComponentName(string widgetZone)
         {
-            if (!string.IsNullOrWhiteSpace(widgetZone) && (widgetZone == AdminWidgetZones.OrderDetailsBlock || widgetZone == AdminWidgetZones.OrderListBlock || widgetZone == AdminWidgetZones.ProductDetailsBlock ||widgetZone == AdminWidgetZones.CustomerDetailsBlock))
+            if (!string.IsNullOrWhiteSpace(widgetZone) && (widgetZone == AdminWidgetZones.OrderDetailsBlock || widgetZone == AdminWidgetZones.OrderListBlock || widgetZone == AdminWidgetZones.ProductDetailsBlock ||widgetZone == AdminWidgetZones.CustomerDetailsBlock
+                || widgetZone == AdminWidgetZones.ProductReviewDetailsButtons || widgetZone == AdminWidgetZones.ProductReviewListButtons))
                 return ReviewRewardsDefaults.ADMIN_VIEW_COMPONENTS_NAME;
             else
                 return ReviewRewardsDefaults.PUBLIC_VIEW_COMPONENTS_NAME;
@@ -152,7 +155,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                     Title = await _localizationService.GetResourceAsync("Review.Rewards.Menu.ReviewHistory"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "",
+                    Url = "~/Admin/ProductReview/List",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "ReviewHistory",
@@ -163,7 +166,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                     Title = await _localizationService.GetResourceAsync("Review.Rewards.Menu.Configuration"),
                     ControllerName = "",
                     ActionName = "",
-                    Url = "",
+                    Url = "~/Admin/ReviewRewardsSettings/Configure",
                     Visible = true,
                     RouteValues = new RouteValueDictionary() { { "area", null } },
                     SystemName = "ReviewConfiguration",

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Nop.Core.Domain.Customers;
 using Nop.Services.Catalog;
@@ -55,7 +56,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
 
         private string buildViewPath(string vName)
         {
-            return "/Plugins/FST.Widgets.ReviewRewards/Views/" + vName + ".cshtml";
+            return "/Plugins/" + PluginLog.SystemName + "/Views/" + vName + ".cshtml";
         }
 
         /// <summary>
@@ -64,7 +65,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
         /// <param name="widgetZone">Widget zone name</param>
         /// <param name="additionalData">Additional data</param>
         /// <returns>View component result</returns>
-        public IViewComponentResult Invoke(string widgetZone, object additionalData)
+        public async Task<IViewComponentResult> InvokeAsync(string widgetZone, object additionalData)
         {
             if (!_pluginSettings.Enabled)
                 return Content("");
@@ -92,7 +93,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
                     return Content("");
                 }
 
-                var productReview = _productService.GetProductReviewById(ProductReviewID);
+                var productReview = await _productService.GetProductReviewByIdAsync(ProductReviewID);
                 if (productReview == null)
                 {
 
@@ -102,8 +103,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
                 var model = new ProductReviewContentModel()
                 {
                     ProductReviewId = productReview.Id,
-                    ButtonCaption = productReview.IsApproved ? _localizationService.GetResource("Admin.Referral.ReviewRewards.RevertReview") : _localizationService.GetResource("Admin.Referral.ReviewRewards.ApproveReview"),
-                    ConfirmationMessage = productReview.IsApproved ? _localizationService.GetResource("Admin.Referral.ReviewRewards.RevertReview.Message") : _localizationService.GetResource("Admin.Referral.ReviewRewards.ApproveReview.Message"),
+                    ButtonCaption = productReview.IsApproved ? await _localizationService.GetResourceAsync("Admin.Referral.ReviewRewards.RevertReview") : await _localizationService.GetResourceAsync("Admin.Referral.ReviewRewards.ApproveReview"),
+                    ConfirmationMessage = productReview.IsApproved ? await _localizationService.GetResourceAsync("Admin.Referral.ReviewRewards.RevertReview.Message") : await _localizationService.GetResourceAsync("Admin.Referral.ReviewRewards.ApproveReview.Message"),
                     IsApproved = productReview.IsApproved
                 };
 

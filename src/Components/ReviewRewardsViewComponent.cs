@@ -153,7 +153,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
 
             if (widgetZone == PublicWidgetZones.HeaderMenuBefore)
                 return await HeaderMenuViewComponent();
-            if (widgetZone == PublicWidgetZones.ProductReviewsAfter || widgetZone == PublicWidgetZones.ProductReviewsBefore)
+            if (_pluginSettings.EnablePopUpPageMessage && widgetZone == (_pluginSettings.EnablePopUpPageMessageOnlyOnMainPage ? PublicWidgetZones.HomepageTop : PublicWidgetZones.HeaderBefore))
                 return await PopUpWindowPageViewComponent();
             return await ProductReviewsViewComponent();
         }

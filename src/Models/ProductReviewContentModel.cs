@@ -2,7 +2,7 @@ using Nop.Web.Framework.Models;
 
 namespace MelveVo.Plugin.Referral.ReviewRewards.Models
 {
-    public class ProductReviewContentModel : BaseNopModel
+    public record ProductReviewContentModel : BaseNopModel
     {
         public int ProductReviewId { get; set; }
         public string ConfirmationMessage { get; set; }

@@ -5,7 +5,7 @@ using System.ComponentModel.DataAnnotations;
 
 namespace MelveVo.Plugin.Referral.ReviewRewards.Models
 {
-    public class ReviewRewardsSettingsModel : BaseNopModel, ISettingsModel, ILocalizedModel<ReviewRewardsSettingsModel.ReviewRewardsLocalizedModel>
+    public record ReviewRewardsSettingsModel : BaseNopModel, ISettingsModel, ILocalizedModel<ReviewRewardsSettingsModel.ReviewRewardsLocalizedModel>
     {
         public ReviewRewardsSettingsModel()
         {

@@ -23,7 +23,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
         private readonly IEventPublisher _eventPublisher;
         private readonly ReviewRewardsSettings _pluginSettings;
         private bool showDebugInfo;
-        private readonly ZENDATRALogger _zendatraLogger;
+        private readonly FNSLogger _zendatraLogger;
 
         public ReviewRewardsAdminController(IProductReviewModelFactory productReviewModelFactory, 
             IProductService productService,
@@ -39,7 +39,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
             _eventPublisher = eventPublisher;
             _pluginSettings = pluginSettings;
             showDebugInfo = _pluginSettings.showDebugInfo;
-            _zendatraLogger = new ZENDATRALogger(showDebugInfo);
+            _zendatraLogger = new FNSLogger(showDebugInfo);
         }
 
         /// <summary>
@@ -67,7 +67,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
 
         private string getTemplateRoute(string nameView)
         {
-            return "~/Plugins/" + ZENDATRAConstants.SYSTEM_NAME + "/Areas/Admin/Views/" + nameView + ".cshtml";
+            return "~/Plugins/" + PluginLog.SystemName + "/Areas/Admin/Views/" + nameView + ".cshtml";
         }
 
         #region Methods

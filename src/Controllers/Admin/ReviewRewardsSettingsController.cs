@@ -223,7 +223,7 @@ public class ReviewRewardsSettingsController : BasePluginController
 
         await CheckRegistrationAsync();
 
-        return View(GetLogFilePath("~/Plugins/MelveVo.ReferralReviewRewards/Views/Admin/ReviewRewards/Settings.cshtml"), model);
+        return View("~/Plugins/MelveVo.ReferralReviewRewards/Views/Admin/ReviewRewards/Settings.cshtml", model);
     }
 
     [HttpPost]

@@ -2,6 +2,7 @@ using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using MelveVo.Plugin.Referral.ReviewRewards.Factories.Admin;
+using MelveVo.Plugin.Referral.ReviewRewards.Logger;
 using Nop.Core.Infrastructure;
 
 namespace MelveVo.Plugin.Referral.ReviewRewardsr.Infrastructure;
@@ -21,6 +22,7 @@ public class NopStartup : INopStartup
     public void ConfigureServices(IServiceCollection services, IConfiguration configuration)
     {
         services.AddScoped<IProductReviewModelFactory, ProductReviewModelFactory>();
+        services.AddSingleton<TestDataPlugin>();
     }
 
     /// <summary>

@@ -1,8 +1,8 @@
 using Nop.Web.Framework.Models;
 
-namespace MelveVo.Plugin.Referral.ReviewRewards.Models
+namespace MelveVo.Plugin.Referral.ReviewRewards.Models.Admin
 {
-    public class TabContentModel
+    public record TabContentSearchModel : BaseSearchModel
     {
         public string EntityGroup { get; set; }
         public int EntityId { get; set; }
