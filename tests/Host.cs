@@ -1,0 +1,34 @@
+using System.Net;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.Mvc.Testing.Handlers;
+using Microsoft.Extensions.DependencyInjection;
+using Nop.Core.Infrastructure;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ReviewRewards.Tests;
+
+/// <summary>The stand-in shop with the plug-in installed, fresh for each test.</summary>
+public class Host : WebApplicationFactory<Program>
+{
+    /// <summary>A browser of the shop: the admin (customer 1) unless another customer is named, cookies kept.</summary>
+    public HttpClient Browser(int customer = 1, string host = "localhost")
+    {
+        var cookies = new CookieContainer();
+        cookies.Add(new Uri($"http://{host}"), new Cookie("Nop.customer", customer.ToString()));
+        var client = CreateDefaultClient(new Uri($"http://{host}"), new RedirectHandler(), new CookieContainerHandler(cookies));
+        return client;
+    }
+
+    /// <summary>Runs code against the host's services, as a request would.</summary>
+    public async Task<T> Run<T>(Func<IServiceProvider, Task<T>> work)
+    {
+        using var scope = Services.CreateScope();
+        EngineContext.Scope.Value = scope.ServiceProvider;
+        try { return await work(scope.ServiceProvider); }
+        finally { EngineContext.Scope.Value = null; }
+    }
+
+    public static FormUrlEncodedContent Form(params (string, string)[] fields) =>
+        new(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)));
+}
