@@ -29,6 +29,12 @@ public class Host : WebApplicationFactory<Program>
         finally { EngineContext.Scope.Value = null; }
     }
 
-    public static FormUrlEncodedContent Form(params (string, string)[] fields) =>
-        new(fields.Select(f => new KeyValuePair<string, string>(f.Item1, f.Item2)));
+    public T Get<T>() where T : class => Run(sp => Task.FromResult(sp.GetRequiredService<T>())).Result;
+
+    /// <summary>Posts the configure page's form with these fields (a checkbox left out is off) and returns the page shown.</summary>
+    public static async Task<string> Save(HttpClient browser, params (string Name, string Value)[] fields)
+    {
+        var form = new FormUrlEncodedContent(fields.Select(f => new KeyValuePair<string, string>(f.Name, f.Value)));
+        return await (await browser.PostAsync("/Admin/ReviewRewardsSettings/Configure", form)).Content.ReadAsStringAsync();
+    }
 }

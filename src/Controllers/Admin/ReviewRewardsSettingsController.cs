@@ -308,6 +308,8 @@ public class ReviewRewardsSettingsController : BasePluginController
         var Message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.ConfigureSaved");
         SuccessNotification(Message);
 
+        // Show the saved values, not the posted ones
+        ModelState.Clear();
         return await Configure();
     }
 
