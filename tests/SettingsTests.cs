@@ -80,7 +80,8 @@ public class SettingsTests
 
         await Host.Save(browser, ("Enabled", "true"), ("SolicitationMessage", "Review us"), ("CheckedWidgetZones", "home_page_bottom"));
 
-        Assert.Contains("<div class=\"review-rewards-solicitation\">Review us</div>", await browser.GetStringAsync("/"));
+        var page = await browser.GetStringAsync("/");
+        Assert.Contains("<div class=\"review-rewards-solicitation\">Review us</div>", page[page.IndexOf("<h1>Welcome")..]);
     }
 
     [Fact]
