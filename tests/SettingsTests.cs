@@ -101,7 +101,8 @@ public class SettingsTests
         using var host = new Host();
         var browser = host.Browser();
         var logFile = Path.Combine(host.Get<Nop.Core.Infrastructure.INopFileProvider>().MapPath("~/App_Data/Logs"), "MelveVo.ReferralReviewRewards.log");
-        File.Delete(logFile);
+        if (File.Exists(logFile))
+            File.Delete(logFile);
         Assert.EndsWith(Page, (await browser.GetAsync("/Admin/ReviewRewardsSettings/GetLogFile")).RequestMessage.RequestUri.AbsolutePath);
 
         await Host.Save(browser, ("Enabled", "true"), ("showDebugInfo", "true"), ("SolicitationMessage", "Review us"), ("CheckedWidgetZones", "home_page_bottom"));
