@@ -28,6 +28,18 @@ public class WidgetTests
     }
 
     [Fact]
+    public async Task EachStoreShowsItsOwnMessage()
+    {
+        var (host, browser) = await Start(("SolicitationMessage", "Review us"), ("CheckedWidgetZones", "home_page_bottom"));
+        using var _ = host;
+        await browser.GetAsync("/Admin/Setting/ChangeStoreScopeConfiguration/2");
+        await Host.Save(browser, ("ActiveStoreScopeConfiguration", "2"), ("Enabled", "true"), ("SolicitationMessage", "Review the second store"), ("SolicitationMessage_OverrideForStore", "true"));
+
+        Assert.Contains(">Review the second store</div>", await host.Browser(host: "store2.local").GetStringAsync("/"));
+        Assert.Contains(">Review us</div>", await browser.GetStringAsync("/"));
+    }
+
+    [Fact]
     public async Task NothingShowsWhenThePluginIsDisabled()
     {
         using var host = new Host();

@@ -6,7 +6,6 @@ using Nop.Core.Domain.Cms;
 using Nop.Data;
 using Nop.Services.Catalog;
 using Nop.Services.Cms;
-using Nop.Services.Customers;
 using Nop.Services.Events;
 using Nop.Services.Messages;
 using Nop.Services.Orders;
@@ -44,7 +43,7 @@ public class ShopController(IProductService productService, IRewardPointService 
 
 [Route("Admin")]
 public class AdminController(PluginService pluginService, IEventPublisher eventPublisher, IProductService productService,
-    ICustomerService customerService, IRewardPointService rewardPointService, MessageService messageService) : Controller
+    IRewardPointService rewardPointService, MessageService messageService) : Controller
 {
     [HttpGet("")]
     public async Task<IActionResult> Index()
@@ -87,10 +86,10 @@ public class AdminController(PluginService pluginService, IEventPublisher eventP
     }
 
     [HttpGet("Product/Edit/{id:int}")]
-    public async Task<IActionResult> ProductEdit(int id)
+    public IActionResult ProductEdit(int id)
     {
         ViewBag.TabStrip = "product-edit";
-        return View("Edit", new ProductModel { Id = id, Name = (await productService.GetProductByIdAsync(id))?.Name });
+        return View("Edit", new ProductModel { Id = id });
     }
 
     [HttpGet("Customer/Edit/{id:int}")]
@@ -98,7 +97,7 @@ public class AdminController(PluginService pluginService, IEventPublisher eventP
     {
         ViewBag.TabStrip = "customer-edit";
         ViewBag.History = await rewardPointService.GetRewardPointsHistoryAsync(id);
-        return View("Edit", new CustomerModel { Id = id, Email = (await customerService.GetCustomerByIdAsync(id))?.Email });
+        return View("Edit", new CustomerModel { Id = id });
     }
 
     [HttpGet("QueuedEmail/List")]

@@ -518,12 +518,9 @@ namespace Nop.Services.Plugins
     /// <summary>Read from a plug-in's plugin.json.</summary>
     public class PluginDescriptor
     {
-        public string Group { get; set; }
         public string FriendlyName { get; set; }
         public string SystemName { get; set; }
         public string Version { get; set; }
-        public IList<string> SupportedVersions { get; set; }
-        public string Author { get; set; }
         [System.Text.Json.Serialization.JsonPropertyName("FileName")] public string AssemblyFileName { get; set; }
         public Type PluginType { get; set; }
         public bool Installed { get; set; }

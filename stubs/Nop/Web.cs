@@ -19,7 +19,6 @@ namespace Nop.Services.Cms
     {
         Task<IList<string>> GetWidgetZonesAsync();
         string GetWidgetViewComponentName(string widgetZone);
-        bool HideInWidgetList { get; }
     }
 }
 
@@ -203,7 +202,7 @@ namespace Nop.Web.Areas.Admin.Controllers
 
 namespace Nop.Web.Areas.Admin.Models.Catalog
 {
-    public record ProductModel : BaseNopEntityModel { public string Name { get; set; } }
+    public record ProductModel : BaseNopEntityModel;
 
     public record ProductReviewModel : BaseNopEntityModel
     {
@@ -224,12 +223,12 @@ namespace Nop.Web.Areas.Admin.Models.Catalog
 
 namespace Nop.Web.Areas.Admin.Models.Customers
 {
-    public record CustomerModel : BaseNopEntityModel { public string Email { get; set; } }
+    public record CustomerModel : BaseNopEntityModel;
 }
 
 namespace Nop.Web.Areas.Admin.Models.Common
 {
-    public enum SystemWarningLevel { Pass, Recommendation, Warning, Fail }
+    public enum SystemWarningLevel { Pass, Warning }
 
     public class SystemWarningModel
     {
