@@ -26,16 +26,21 @@ public class LifecycleTests
     {
         using var host = new Host();
         var browser = host.Browser();
-        await Host.Save(browser, ("Enabled", "true"), ("SolicitationMessage", "Review us"), ("CheckedWidgetZones", "home_page_bottom"));
-        Assert.Contains("review-rewards-solicitation", await browser.GetStringAsync("/"));
+        await Host.Save(browser, ("Enabled", "true"), ("SolicitationMessage", "Review us"), ("CheckedWidgetZones", "home_page_bottom"), ("CheckedWidgetZones", "header_menu_before"));
+        Assert.Contains("review-rewards-menu", await browser.GetStringAsync("/"));
         Assert.Equal(("Review rewards", true, true, 2), await State(host));
 
         Assert.Contains("Not installed", await (await browser.PostAsync("/Admin/Plugin/Uninstall/MelveVo.ReferralReviewRewards", null)).Content.ReadAsStringAsync());
         Assert.Equal((MenuResource, false, false, 0), await State(host));
         Assert.DoesNotContain("review-rewards", await browser.GetStringAsync("/"));
+        Assert.DoesNotContain("MelveVo.ReferralReviewRewards", await browser.GetStringAsync("/Admin/Common/Warnings"));
 
         await browser.PostAsync("/Admin/Plugin/Install/MelveVo.ReferralReviewRewards", null);
         Assert.Equal(("Review rewards", true, true, 2), await State(host));
+        Assert.Contains("MelveVo.ReferralReviewRewards: the licence is not registered.", await browser.GetStringAsync("/Admin/Common/Warnings"));
+        var home = await browser.GetStringAsync("/");
+        Assert.Contains("review-rewards-popup", home);
+        Assert.DoesNotContain("review-rewards-menu", home);
     }
 
     [Fact]

@@ -101,6 +101,7 @@ namespace Nop.Core.Caching
         CacheKey PrepareKeyForDefaultCache(CacheKey cacheKey, params object[] cacheKeyParameters);
         Task<T> GetAsync<T>(CacheKey key, Func<Task<T>> acquire);
         Task RemoveByPrefixAsync(string prefix, params object[] prefixParameters);
+        Task ClearAsync();
     }
 
     public class MemoryCacheManager : IStaticCacheManager
@@ -126,6 +127,12 @@ namespace Nop.Core.Caching
                 _items.TryRemove(key, out _);
             return Task.CompletedTask;
         }
+
+        public Task ClearAsync()
+        {
+            _items.Clear();
+            return Task.CompletedTask;
+        }
     }
 }
 
@@ -138,12 +145,13 @@ namespace Nop.Core.Events
 {
     public interface IEventPublisher { Task PublishAsync<TEvent>(TEvent @event); }
 
-    /// <summary>Calls every registered consumer of the event.</summary>
+    /// <summary>Calls every registered consumer of the event, but none of a plug-in that is not installed.</summary>
     public class EventPublisher(IServiceProvider services) : IEventPublisher
     {
         public async Task PublishAsync<TEvent>(TEvent @event)
         {
-            foreach (var consumer in services.GetServices<Nop.Services.Events.IConsumer<TEvent>>())
+            var uninstalled = services.GetRequiredService<IList<Nop.Services.Plugins.PluginDescriptor>>().Where(d => !d.Installed).Select(d => d.PluginType.Assembly).ToList();
+            foreach (var consumer in services.GetServices<Nop.Services.Events.IConsumer<TEvent>>().Where(c => !uninstalled.Contains(c.GetType().Assembly)))
                 await consumer.HandleEventAsync(@event);
         }
     }

@@ -526,7 +526,8 @@ namespace Nop.Services.Plugins
         public bool Installed { get; set; }
     }
 
-    /// <summary>The host's plug-ins: found from their plugin.json files, installed and uninstalled through their own code.</summary>
+    /// <summary>The host's plug-ins: found from their plugin.json files, installed and uninstalled through their own code.
+    /// The shop does both across a restart; here the static cache is emptied instead.</summary>
     public class PluginService(IServiceProvider services, IList<PluginDescriptor> descriptors) : IPluginFinder
     {
         public IList<PluginDescriptor> Descriptors => descriptors;
@@ -560,12 +561,14 @@ namespace Nop.Services.Plugins
         {
             await GetPlugin(descriptor).InstallAsync();
             descriptor.Installed = true;
+            await services.GetRequiredService<Nop.Core.Caching.IStaticCacheManager>().ClearAsync();
         }
 
         public async Task UninstallAsync(PluginDescriptor descriptor)
         {
             await GetPlugin(descriptor).UninstallAsync();
             descriptor.Installed = false;
+            await services.GetRequiredService<Nop.Core.Caching.IStaticCacheManager>().ClearAsync();
         }
     }
 }
