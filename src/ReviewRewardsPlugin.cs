@@ -110,7 +110,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
 
         public string GetWidgetViewComponentName(string widgetZone)
         {
-            if (!string.IsNullOrWhiteSpace(widgetZone) && (widgetZone == AdminWidgetZones.OrderDetailsBlock || widgetZone == AdminWidgetZones.OrderListBlock || widgetZone == AdminWidgetZones.ProductDetailsBlock ||widgetZone == AdminWidgetZones.CustomerDetailsBlock
+            if (!string.IsNullOrWhiteSpace(widgetZone) && (widgetZone == AdminWidgetZones.OrderDetailsBlock || widgetZone == AdminWidgetZones.OrderListBlock || widgetZone == AdminWidgetZones.OrderShipmentDetailsBlock || widgetZone == AdminWidgetZones.ProductDetailsBlock ||widgetZone == AdminWidgetZones.CustomerDetailsBlock
                 || widgetZone == AdminWidgetZones.ProductReviewDetailsButtons || widgetZone == AdminWidgetZones.ProductReviewListButtons))
                 return ReviewRewardsDefaults.ADMIN_VIEW_COMPONENTS_NAME;
             else

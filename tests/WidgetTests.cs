@@ -1,3 +1,5 @@
+using MelveVo.Plugin.Referral.ReviewRewards;
+
 namespace ReviewRewards.Tests;
 
 public class WidgetTests
@@ -22,6 +24,7 @@ public class WidgetTests
         var page = await browser.GetStringAsync("/product/1");
         Assert.Contains("<h1>Blue shirt</h1>\r\n<div class=\"review-rewards-solicitation\">Review us</div>", page.ReplaceLineEndings("\r\n"));
         Assert.DoesNotContain("review-rewards-solicitation", await browser.GetStringAsync("/"));
+        Assert.Equal("ReviewRewardsAdmin", host.Get<ReviewRewardsPlugin>().GetWidgetViewComponentName("admin_order_shipment_details_block"));
 
         await browser.GetAsync("/changelanguage/2");
         Assert.Contains(">Bewerten Sie uns</div>", await browser.GetStringAsync("/product/1"));

@@ -59,7 +59,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers
         {
             IList<string> result = new List<string>();
             var filePath = EngineContext.Current.Resolve<INopFileProvider>()
-                .MapPath(@"~/Plugins/MelveVo.Plugin.Referral.ReviewRewards/plugin.json");
+                .MapPath(@"~/App_Data/Localization/StandardResourcesAndWidgetZone.lms");
             try
             {
                 using (XmlTextReader reader = new XmlTextReader(filePath))
@@ -185,10 +185,10 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers
             var zones = "";
             if (model.CheckedWidgetZones != null)
             {
-                zones = string.Join(";", model.CheckedWidgetZones);
+                zones = string.Join(",", model.CheckedWidgetZones);
             }
 
-            pluginSettings.WidgetZones = zones + (!string.IsNullOrWhiteSpace(zones) ? ";" : "");
+            pluginSettings.WidgetZones = zones + (!string.IsNullOrWhiteSpace(zones) ? "," : "");
             pluginSettings.SerialNumber = string.IsNullOrEmpty(model.SerialNumber) ? "" : model.SerialNumber.Trim();
 
             _settingService.SaveSetting(pluginSettings, x => x.showDebugInfo, 0, false);
