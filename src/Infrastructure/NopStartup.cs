@@ -5,7 +5,7 @@ using MelveVo.Plugin.Referral.ReviewRewards.Factories.Admin;
 using MelveVo.Plugin.Referral.ReviewRewards.Logger;
 using Nop.Core.Infrastructure;
 
-namespace MelveVo.Plugin.Referral.ReviewRewardsr.Infrastructure;
+namespace MelveVo.Plugin.Referral.ReviewRewards.Infrastructure;
 
 /// <summary>
 /// Represents object for the configuring services on application startup
