@@ -144,15 +144,15 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers
                 model.TimeExpiredForCookiePopUpPage_OverrideForStore = _settingService.SettingExists(pluginSettings, x => x.TimeExpiredForCookiePopUpPage, storeScope);
             }
 
-            var messageTemplate2 = _messageTemplateService.GetMessageTemplatesByName(MessageTemplateAddPoints.SystemName, 0).FirstOrDefault();
-            if (messageTemplate2 != null)
+            var addPointsTemplate = _messageTemplateService.GetMessageTemplatesByName(MessageTemplateAddPoints.SystemName, 0).FirstOrDefault();
+            if (addPointsTemplate != null)
             {
-                model.MessageTemplateId2 = messageTemplate2.Id;
+                model.AddPointsMessageTemplateId = addPointsTemplate.Id;
             }
-            var messageTemplate3 = _messageTemplateService.GetMessageTemplatesByName(MessageTemplateRemovePoints.SystemName, 0).FirstOrDefault();
-            if (messageTemplate3 != null)
+            var removePointsTemplate = _messageTemplateService.GetMessageTemplatesByName(MessageTemplateRemovePoints.SystemName, 0).FirstOrDefault();
+            if (removePointsTemplate != null)
             {
-                model.MessageTemplateId3 = messageTemplate3.Id;
+                model.RemovePointsMessageTemplateId = removePointsTemplate.Id;
             }
 
             TestDataPlugin();

@@ -64,8 +64,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Models
         [NopResourceDisplayName("Admin.MelveVo.Plugin.Referral.ReviewRewards.Settings.StoreUrl")]
         public string StoreUrl { get; set; }
 
-        public int MessageTemplateId2 { get; set; }
-        public int MessageTemplateId3 { get; set; }
+        public int AddPointsMessageTemplateId { get; set; }
+        public int RemovePointsMessageTemplateId { get; set; }
 
         public bool IsRegisted { get; set; } = false;
 

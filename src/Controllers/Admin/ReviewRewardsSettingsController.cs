@@ -207,18 +207,16 @@ public class ReviewRewardsSettingsController : BasePluginController
         }
 
         // Get the message templates for added and removed points
-        var templates = await messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplateAddPoints.SystemName, 0);
-        var template = templates.FirstOrDefault();
-        if(template != null)
+        var addPointsTemplate = (await messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplateAddPoints.SystemName, 0)).FirstOrDefault();
+        if(addPointsTemplate != null)
         {
-            model.MessageTemplateId2 = template.Id;
+            model.AddPointsMessageTemplateId = addPointsTemplate.Id;
         }
         
-        var templates1 = await messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplateRemovePoints.SystemName, 0);
-        var template1 = templates1.FirstOrDefault();
-        if (template1 != null)
+        var removePointsTemplate = (await messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplateRemovePoints.SystemName, 0)).FirstOrDefault();
+        if (removePointsTemplate != null)
         {
-            model.MessageTemplateId3 = template1.Id;
+            model.RemovePointsMessageTemplateId = removePointsTemplate.Id;
         }
 
         await CheckRegistrationAsync();

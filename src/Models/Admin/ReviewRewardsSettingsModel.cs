@@ -88,9 +88,9 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Models.Admin
         
         public string StoreUrl { get; set; }              
 
-        public int MessageTemplateId2 { get; set; }
+        public int AddPointsMessageTemplateId { get; set; }
 
-        public int MessageTemplateId3 { get; set; }
+        public int RemovePointsMessageTemplateId { get; set; }
         public bool IsRegisted { get; set; }
 
         public IList<ReviewRewardsLocalizedModel> Locales { get; set; }
