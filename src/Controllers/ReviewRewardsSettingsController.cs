@@ -118,9 +118,9 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers
             model.IsRegisted = _testDataPlugin.IsRegisted;
             model.StoreUrl = _testDataPlugin.StoreUrl;
 
-            foreach (var specificationAttributeOption in GetWidgetZones())
+            foreach (var widgetZone in GetWidgetZones())
             {
-                model.AvailableWidgetZones.Add(specificationAttributeOption);
+                model.AvailableWidgetZones.Add(widgetZone);
             }
 
             AddLocales(_languageService, model.Locales, (locale, languageId) =>
@@ -249,8 +249,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers
             var filePath = _fNSLogger.GetLogFilePath();
             if (System.IO.File.Exists(filePath))
             {
-                var b = System.IO.File.ReadAllBytes(filePath);
-                return File(b, "text/plain", System.IO.Path.GetFileName(filePath));
+                var bytes = System.IO.File.ReadAllBytes(filePath);
+                return File(bytes, "text/plain", System.IO.Path.GetFileName(filePath));
             }
             else
             {

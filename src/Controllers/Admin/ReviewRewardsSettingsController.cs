@@ -133,13 +133,13 @@ public class ReviewRewardsSettingsController : BasePluginController
     {
         if(_testData.IsExpired == true)
         {
-            string Message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.Configure.AccessDenied.Warning");
-            ErrorNotification(Message);
+            string message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.Configure.AccessDenied.Warning");
+            ErrorNotification(message);
         }
         else if(_testData.IsRegisted == false)
         {
-            string Message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.Configure.AccessDenied.Information");
-            ErrorNotification(Message);
+            string message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.Configure.AccessDenied.Information");
+            ErrorNotification(message);
         }
     }
 
@@ -245,16 +245,16 @@ public class ReviewRewardsSettingsController : BasePluginController
         if (pluginSettings.TimeExpiredForCookiePopUpPage <= 0)
             pluginSettings.TimeExpiredForCookiePopUpPage = 1825;
 
-        var strMassiveOfZoneId = "";
+        var checkedWidgetZones = "";
 
         // model.checkedWidgetZones - Checked widget zones
         if (model.CheckedWidgetZones != null)
         {
-            strMassiveOfZoneId = string.Join(",", model.CheckedWidgetZones);
+            checkedWidgetZones = string.Join(",", model.CheckedWidgetZones);
         }
 
         // pluginSettings.WidgetZones - widget zones
-        pluginSettings.WidgetZones = strMassiveOfZoneId + (!string.IsNullOrWhiteSpace(strMassiveOfZoneId) ? "," : "");
+        pluginSettings.WidgetZones = checkedWidgetZones + (!string.IsNullOrWhiteSpace(checkedWidgetZones) ? "," : "");
 
         // Change field for setting - to avoid any errors.
         pluginSettings.SerialNumber = string.IsNullOrEmpty(model.SerialNumber) ? "" : model.SerialNumber.Trim();
@@ -298,13 +298,13 @@ public class ReviewRewardsSettingsController : BasePluginController
 
         /* Clear cache with widget zones from the model, if changed the setting for message 
          * and we clear all widget zones information */
-        await cacheManager.RemoveByPrefixAsync(MelveVo.Plugin.Referral.ReviewRewards.Models.Admin.ModelFactory.ALL_WIDGET_ZONE_BY_ID_MODEL_KEY);
+        await cacheManager.RemoveByPrefixAsync(ModelFactory.ALL_WIDGET_ZONE_BY_ID_MODEL_KEY);
 
         // Refresh registration
         await _testData.RefreshRegisterAsync();
 
-        var Message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.ConfigureSaved");
-        SuccessNotification(Message);
+        var message = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.ConfigureSaved");
+        SuccessNotification(message);
 
         // Show the saved values, not the posted ones
         ModelState.Clear();
