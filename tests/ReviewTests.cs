@@ -22,7 +22,7 @@ public class ReviewTests
     }
 
     private static Task<HttpResponseMessage> ChangeStatus(HttpClient browser, int reviewId, bool isApproved) =>
-        browser.PostAsync(Approve, new FormUrlEncodedContent(new Dictionary<string, string> { ["productReviewId"] = reviewId.ToString(), ["IsApproved"] = isApproved.ToString() }));
+        browser.PostAsync(Approve, new FormUrlEncodedContent(new Dictionary<string, string> { ["productReviewId"] = reviewId.ToString(), ["isApproved"] = isApproved.ToString() }));
 
     private static IList<RewardPointsHistory> History(Host host, int customerId) =>
         host.Get<Repository<RewardPointsHistory>>().Table.Where(h => h.CustomerId == customerId).ToList();
@@ -37,7 +37,7 @@ public class ReviewTests
 
         var page = await browser.GetStringAsync("/Admin/ProductReview/Edit/1");
         Assert.Contains(">Approve and reward</button>", page);
-        Assert.Contains("{ productReviewId: 1, IsApproved: false }", page);
+        Assert.Contains("{ productReviewId: 1, isApproved: false }", page);
         Assert.Equal("{\"Result\":true,\"Text\":\"\"}", await (await ChangeStatus(browser, 1, false)).Content.ReadAsStringAsync());
 
         Assert.True(host.Get<Repository<ProductReview>>().GetById(1).IsApproved);

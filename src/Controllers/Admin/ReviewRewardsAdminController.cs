@@ -65,14 +65,14 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
 
         }
 
-        private string getTemplateRoute(string nameView)
+        private string GetTemplateRoute(string viewName)
         {
-            return "~/Plugins/" + PluginLog.SystemName + "/Areas/Admin/Views/" + nameView + ".cshtml";
+            return "~/Plugins/" + PluginLog.SystemName + "/Areas/Admin/Views/" + viewName + ".cshtml";
         }
 
         #region Methods
         [HttpPost]
-        public async Task<IActionResult> ChangeReviewStatus(int productReviewId, bool IsApproved)
+        public async Task<IActionResult> ChangeReviewStatus(int productReviewId, bool isApproved)
         {
             if (!await _permissionService.AuthorizeAsync(StandardPermissionProvider.ManageProductReviews))
                 return AccessDeniedView();
@@ -83,7 +83,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
                 return Json(new { Result = false, Text = $"No product review found with the specified id = '{productReviewId}'" });
 
 
-            var newStatus = !IsApproved;
+            var newStatus = !isApproved;
 
             if (productReview.IsApproved != newStatus)
             {
@@ -91,8 +91,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
 
                 await _productService.UpdateProductReviewAsync(productReview);
                 // update product totals
-                var product1 = await _productService.GetProductByIdAsync(productReview.ProductId);
-                await _productService.UpdateProductReviewTotalsAsync(product1);
+                var product = await _productService.GetProductByIdAsync(productReview.ProductId);
+                await _productService.UpdateProductReviewTotalsAsync(product);
                 await _eventPublisher.PublishAsync(new ProductReviewApprovedEvent(productReview));
             }
    
@@ -140,7 +140,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Controllers.Admin
             };
             model = await _productReviewModelFactory.PrepareTabContentSearchModelAsync(model);
 
-            return View(getTemplateRoute("AdminTabStripContent"), model);
+            return View(GetTemplateRoute("AdminTabStripContent"), model);
         }
 
         [HttpPost]
