@@ -26,7 +26,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
         private readonly IProductService _productService;
         private readonly ILocalizationService _localizationService;
         private readonly ReviewRewardsSettings _pluginSettings;
-        private readonly FNSLogger flog;
+        private readonly FNSLogger _logger;
         /// <summary>
         /// Gets a value indicating whether to log the message.
         /// </summary>
@@ -43,20 +43,20 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
             _localizationService = localizationService;
             _pluginSettings = pluginSettings;
             _showDebugInfo = _pluginSettings.showDebugInfo;
-            flog = new FNSLogger(_showDebugInfo);
+            _logger = new FNSLogger(_showDebugInfo);
         }
         
         private void LogMessage(string msgText)
         {
             if (_showDebugInfo)
             {
-                flog.LogMessage(msgText);
+                _logger.LogMessage(msgText);
             }
         }
 
-        private string buildViewPath(string vName)
+        private string BuildViewPath(string viewName)
         {
-            return "/Plugins/" + PluginLog.SystemName + "/Views/" + vName + ".cshtml";
+            return "/Plugins/" + PluginLog.SystemName + "/Views/" + viewName + ".cshtml";
         }
 
         /// <summary>
@@ -79,21 +79,19 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
             if (widgetZone.Equals(AdminWidgetZones.ProductReviewDetailsButtons, StringComparison.InvariantCultureIgnoreCase))
             {
 
-                int ProductReviewID = 0;
+                int productReviewId = 0;
 
-                if (additionalData is ProductReviewModel)
+                if (additionalData is ProductReviewModel modelReview)
                 {
-                    ProductReviewModel modelReview = (ProductReviewModel)additionalData;
-
-                    ProductReviewID = modelReview.Id;
+                    productReviewId = modelReview.Id;
                 }
 
-                if (ProductReviewID == 0)
+                if (productReviewId == 0)
                 {
                     return Content("");
                 }
 
-                var productReview = await _productService.GetProductReviewByIdAsync(ProductReviewID);
+                var productReview = await _productService.GetProductReviewByIdAsync(productReviewId);
                 if (productReview == null)
                 {
 
@@ -108,14 +106,14 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
                     IsApproved = productReview.IsApproved
                 };
 
-                return View(buildViewPath("DetailsButton"), model);
+                return View(BuildViewPath("DetailsButton"), model);
 
             }
 
             if (widgetZone.Equals(AdminWidgetZones.ProductReviewListButtons, StringComparison.InvariantCultureIgnoreCase))
             {
 
-                return View(buildViewPath("ListButton"));
+                return View(BuildViewPath("ListButton"));
 
             }
 

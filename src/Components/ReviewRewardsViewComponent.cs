@@ -47,7 +47,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
         }
         #endregion Ctor
 
-        #region Ullities
+        #region Utilities
         private async Task DebugMessage(string message)
         {
             if (_showDebugInfo)
@@ -135,7 +135,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards.Components
             return View(themesWidgetPath, solicitationModel);
         }
 
-        #endregion Ullities
+        #endregion Utilities
 
         public async Task<IViewComponentResult> InvokeAsync(string widgetZone)
         {
