@@ -38,7 +38,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
             if (melvevoReferralReviewRewardsPlugin == null || !melvevoReferralReviewRewardsPlugin.Installed)
                 return;
 
-            var customerGroup = "";
+            var entityGroup = "";
             int entityId = 0;
 
             if (entityName.Equals("product-edit"))
@@ -46,7 +46,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                 var viewDataModel = eventMessage.Helper.ViewData.Model as ProductModel;
                 if (viewDataModel != null)
                 {
-                    customerGroup = "Products";
+                    entityGroup = "Products";
                     entityId = viewDataModel.Id;
                 }
             }
@@ -56,7 +56,7 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                 var viewDataModel = eventMessage.Helper.ViewData.Model as CustomerModel;
                 if (viewDataModel != null)
                 {
-                    customerGroup = "Customers";
+                    entityGroup = "Customers";
                     entityId = viewDataModel.Id;
                 }
             }
@@ -67,31 +67,31 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
             var localizationService = EngineContext.Current.Resolve<ILocalizationService>();
 
             var confBtnText = await localizationService.GetResourceAsync("MelveVo.Plugin.Referral.ReviewRewards.Conf.Button.Text");
-            var modelAfterUpdate = string.Format("{{&quot;EntityId&quot;: {1}, &quot;EntityGroup&quot; : &quot;{0}&quot;}}", customerGroup, entityId);
-            var formNum = "melvevo-Plugin-Referral-ReviewRewards";
+            var entity = string.Format("{{&quot;EntityId&quot;: {1}, &quot;EntityGroup&quot; : &quot;{0}&quot;}}", entityGroup, entityId);
+            var formId = "melvevo-Plugin-Referral-ReviewRewards";
 
-            var sendBtnActCode = string.Format("sendReviewRewaardBtnAction(&quot;{0}&quot;, {1})", formNum, modelAfterUpdate, confBtnText);
-            var clearBtnActCode = string.Format("clearReviewRewaardBtnAction(&quot;{0}&quot;)", formNum);
+            var sendBtnActCode = string.Format("sendReviewRewardBtnAction(&quot;{0}&quot;, {1})", formId, entity);
+            var clearBtnActCode = string.Format("clearReviewRewardBtnAction(&quot;{0}&quot;)", formId);
 
             StringBuilder btnSectionBuilder = new StringBuilder();
 
             btnSectionBuilder.AppendLine($@"<script type=""text/javascript"">");
 
-            btnSectionBuilder.AppendLine(@"function sendReviewRewaardBtnAction(formId, entity) {");
-            btnSectionBuilder.AppendLine(@"    clearReviewRewaardBtnAction(formId);");
+            btnSectionBuilder.AppendLine(@"function sendReviewRewardBtnAction(formId, entity) {");
+            btnSectionBuilder.AppendLine(@"    clearReviewRewardBtnAction(formId);");
             btnSectionBuilder.AppendLine(@"    $.get('/Admin/ReviewRewardsAdmin/AdminTabStripContent', { entitygroup: entity.EntityGroup, entityid: entity.EntityId }, function (html) {");
             btnSectionBuilder.AppendLine(@"        $('<div></div>').attr('id', formId).html(html).insertAfter($('div .card-footer').closest('form'));");
             btnSectionBuilder.AppendLine(@"    });");
             btnSectionBuilder.AppendLine(@"}");
-            btnSectionBuilder.AppendLine(@"function clearReviewRewaardBtnAction(formId) { $('#' + formId).remove(); }");
+            btnSectionBuilder.AppendLine(@"function clearReviewRewardBtnAction(formId) { $('#' + formId).remove(); }");
             btnSectionBuilder.AppendLine($@"$(document).ready(function (){{");
             btnSectionBuilder.AppendLine(@"    var buttonsArea = $(""div .card-footer"");");
-            btnSectionBuilder.AppendLine($@"    var sendBtnHtml = '<button type=""button"" id=""btn_sendMelveVoReviewReaward"" name=""btn_sendMelveVoReviewReaward"" class=""btn btn-primary"" onclick=""{sendBtnActCode}""><i class=""far fa-check-square""></i>  {confBtnText}</button>';");
+            btnSectionBuilder.AppendLine($@"    var sendBtnHtml = '<button type=""button"" id=""btn_sendMelveVoReviewReward"" name=""btn_sendMelveVoReviewReward"" class=""btn btn-primary"" onclick=""{sendBtnActCode}""><i class=""far fa-check-square""></i>  {confBtnText}</button>';");
 
             btnSectionBuilder.AppendLine($@"    var clBtnHtml = '';");
 
-            btnSectionBuilder.AppendLine($@"    var footerButons = sendBtnHtml + clBtnHtml; ");
-            btnSectionBuilder.AppendLine($@"    buttonsArea.html(footerButons); ");
+            btnSectionBuilder.AppendLine($@"    var footerButtons = sendBtnHtml + clBtnHtml; ");
+            btnSectionBuilder.AppendLine($@"    buttonsArea.html(footerButtons); ");
             btnSectionBuilder.AppendLine(@"});");
 
             btnSectionBuilder.AppendLine(@"</script> ");

@@ -23,8 +23,8 @@ public class TabStripTests
         var browser = host.Browser();
         var page = WebUtility.HtmlDecode(await browser.GetStringAsync("/Admin/Product/Edit/1"));
 
-        Assert.Contains("onclick=\"sendReviewRewaardBtnAction(\"melvevo-Plugin-Referral-ReviewRewards\", {\"EntityId\": 1, \"EntityGroup\" : \"Products\"})\"", page);
-        Assert.Contains("function sendReviewRewaardBtnAction(formId, entity)", page);
+        Assert.Contains("onclick=\"sendReviewRewardBtnAction(\"melvevo-Plugin-Referral-ReviewRewards\", {\"EntityId\": 1, \"EntityGroup\" : \"Products\"})\"", page);
+        Assert.Contains("function sendReviewRewardBtnAction(formId, entity)", page);
         var content = await browser.GetStringAsync("/Admin/ReviewRewardsAdmin/AdminTabStripContent?entitygroup=Products&entityid=1");
         Assert.Contains("var search = { EntityGroup: \"Products\", EntityId: 1, Start: start, Length: length, Draw: 1 };", content);
         Assert.Equal(new[] { 1, 1 }, Ids(await List(browser, "Products", 1), "ProductId"));
@@ -57,7 +57,7 @@ public class TabStripTests
         var browser = host.Browser();
         await browser.PostAsync("/Admin/Plugin/Uninstall/MelveVo.ReferralReviewRewards", null);
 
-        Assert.DoesNotContain("sendReviewRewaardBtnAction", await browser.GetStringAsync("/Admin/Product/Edit/1"));
+        Assert.DoesNotContain("sendReviewRewardBtnAction", await browser.GetStringAsync("/Admin/Product/Edit/1"));
     }
 
     [Fact]
