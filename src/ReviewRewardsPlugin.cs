@@ -70,8 +70,8 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
             var store = await _storeContext.GetCurrentStoreAsync();
             var language = await _workContext.GetWorkingLanguageAsync();
 
-            var cachekey = _cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.ReviewRewards_WidgetZone_CacheKey, store.Id,language.Id);
-            return await _cacheManager.GetAsync(cachekey, async () =>
+            var cacheKey = _cacheManager.PrepareKeyForDefaultCache(ModelCacheEventConsumer.ReviewRewards_WidgetZone_CacheKey, store.Id,language.Id);
+            return await _cacheManager.GetAsync(cacheKey, async () =>
            {
                var list = new List<string>();
                if (!_reviewRewardsSettings.Enabled)
@@ -97,10 +97,10 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                }
                if (!string.IsNullOrWhiteSpace(solicitationMessage))
                {
-                   var widgetzones = _reviewRewardsSettings.WidgetZones.Split(new char[]{ ','}, StringSplitOptions.RemoveEmptyEntries);
-                   foreach (var widgetzone in widgetzones)
+                   var widgetZones = _reviewRewardsSettings.WidgetZones.Split(new char[]{ ','}, StringSplitOptions.RemoveEmptyEntries);
+                   foreach (var widgetZone in widgetZones)
                    {
-                       list.Add(widgetzone);
+                       list.Add(widgetZone);
                    }
 
 
@@ -124,7 +124,6 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
 
             if (await EngineContext.Current.Resolve<IPermissionService>().AuthorizeAsync(StandardPermissionProvider.ManageSettings))
             {
-                var _localizationService = EngineContext.Current.Resolve<ILocalizationService>();
                 var referralNode = rootNode.ChildNodes.FirstOrDefault(x => x.SystemName == "ReferralPlugins");
                 if (referralNode == null)
                 {
@@ -193,11 +192,11 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
                 TimeExpiredForCookiePopUpPage = 1825
                 
             });
-            var _widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
-            if (!_widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
+            var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
+            if (!widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
             {
-                _widgetSettings.ActiveWidgetSystemNames.Add(PluginDescriptor.SystemName);
-                await _settingService.SaveSettingAsync(_widgetSettings);
+                widgetSettings.ActiveWidgetSystemNames.Add(PluginDescriptor.SystemName);
+                await _settingService.SaveSettingAsync(widgetSettings);
             }
             var emailAccountSettings = EngineContext.Current.Resolve<EmailAccountSettings>();
 
@@ -238,11 +237,11 @@ namespace MelveVo.Plugin.Referral.ReviewRewards
         {
             await InstallLocaleResources.UnInstallAsync("");
             await _settingService.DeleteSettingAsync<ReviewRewardsSettings>();
-            var _widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
-            if (_widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
+            var widgetSettings = EngineContext.Current.Resolve<WidgetSettings>();
+            if (widgetSettings.ActiveWidgetSystemNames.Contains(PluginDescriptor.SystemName))
             {
-                _widgetSettings.ActiveWidgetSystemNames.Remove(PluginDescriptor.SystemName);
-                await _settingService.SaveSettingAsync(_widgetSettings);
+                widgetSettings.ActiveWidgetSystemNames.Remove(PluginDescriptor.SystemName);
+                await _settingService.SaveSettingAsync(widgetSettings);
             }
             var messageTemplateService = EngineContext.Current.Resolve<IMessageTemplateService>();
             var addPointsTemplateEmail = (await messageTemplateService.GetMessageTemplatesByNameAsync(MessageTemplateAddPoints.SystemName, 0)).FirstOrDefault();
